@@ -1,0 +1,7 @@
+namespace PeopleCommon.Model
+{
+    public class EmploymentDetail
+    {
+        public string PayrollId { get; set; }
+    }
+}

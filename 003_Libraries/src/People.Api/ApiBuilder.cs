@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
-using PeopleCommon.Services;
 using PeopleCommon.Utilities;
 
 namespace People.Api

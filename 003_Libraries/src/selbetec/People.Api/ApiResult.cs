@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using PeopleCommon.Services;
 using PeopleCommon.Utilities;
 
 namespace People.Api

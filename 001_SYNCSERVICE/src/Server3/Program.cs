@@ -15,9 +15,12 @@ namespace PrisaVel
         /// <summary>
         /// The main entry point for the application.
         /// </summary>
-        static void Main()
+        static void Main(string[] args)
         {
-            LaunchService();
+            if (args.Length > 0 && args[0] == "/test")
+                LaunchTestForm();
+            else
+                LaunchService();
         }
 
         private static void LaunchService()

@@ -1,6 +1,5 @@
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Identity.Client;
-using PrisaVel.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -173,9 +173,12 @@ namespace Microsoft.Exchange.WebServices.Data
         public FolderId Id { get; }
         public string DisplayName => Id.FolderName == WellKnownFolderName.DeletedItems ? "Deleted Items" : Id.FolderName.ToString();
 
+        internal ExchangeService Service { get; }
+
         internal Folder(ExchangeService service, FolderId id)
         {
             ExchangeStore.Read(service);
+            Service = service;
             Id = service.Resolve(id);
         }
 
@@ -187,12 +190,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class CalendarFolder : Folder
     {
-        private readonly ExchangeService _service;
-
-        private CalendarFolder(ExchangeService service, FolderId id) : base(service, id)
-        {
-            _service = service;
-        }
+        private CalendarFolder(ExchangeService service, FolderId id) : base(service, id) { }
 
         public static CalendarFolder Bind(ExchangeService service, FolderId id)
         {
@@ -209,7 +207,7 @@ namespace Microsoft.Exchange.WebServices.Data
         /// </summary>
         public FindItemsResults<Appointment> FindAppointments(CalendarView view)
         {
-            var found = _service.ItemsIn(Id)
+            var found = Service.ItemsIn(Id)
                 .Where(appointment => appointment.Start < view.EndDate && appointment.End > view.StartDate)
                 .Take(view.MaxItemsReturned)
                 .ToList();

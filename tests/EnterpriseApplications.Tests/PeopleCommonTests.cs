@@ -25,7 +25,7 @@ namespace EnterpriseApplications.Tests
         [Fact]
         public void ApiCommandTextEscapesValuesAndKeepsTheLastOfARepeatedKey()
         {
-            var text = new ApiBuilder("key").With("Action", "Get").With("QueryName", "a \"b\"\\c").With("Action", "Set").ApiCommandText;
+            var text = new ApiBuilder("key").With("Action", "Get").With("QueryName", "a \"b\"\\c").With("action", "Set").ApiCommandText;
 
             var json = JObject.Parse(text);
             Assert.Equal("key", (string)json["APIKey"]);

@@ -87,7 +87,7 @@ namespace People.Api
         public void Add(string elementIdentifier, string elementValue)
         {
           if (_elements.Keys.Any<string>((Func<string, bool>) (e => string.Equals(e.Trim(), elementIdentifier.Trim(), StringComparison.CurrentCultureIgnoreCase))))
-            _elements[elementIdentifier] = elementValue;
+            _elements[_elements.Keys.First(e => string.Equals(e.Trim(), elementIdentifier.Trim(), StringComparison.CurrentCultureIgnoreCase))] = elementValue;
           else
             _elements.Add(elementIdentifier, elementValue);
         }

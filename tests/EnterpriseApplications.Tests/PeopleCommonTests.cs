@@ -56,6 +56,10 @@ namespace EnterpriseApplications.Tests
             Assert.Equal(new[] { "1 High Street", "Flat 2", "London", " Greater London", "United Kingdom", "SW1A 1AA" },
                 new[] { address.Line1, address.Line2, address.City, address.State, address.Country, address.PostCode });
 
+            var twoParts = new PeopleAddress("1 High Street\nSW1A 1AA");
+            Assert.Equal(new[] { "1 High Street", "", "", "SW1A 1AA" }, new[] { twoParts.Line1, twoParts.Line2, twoParts.Country, twoParts.PostCode });
+            Assert.Equal("Greater London,England,UK", new PeopleAddress("1 High St,Flat 2,Soho,London,Greater London,England,UK,W1D 3QU").Country);
+
             var postCodeOnly = new PeopleAddress("LS1 4AP");
             Assert.Equal("LS1 4AP", postCodeOnly.PostCode);
             Assert.Equal("", postCodeOnly.Line1);

@@ -22,10 +22,10 @@ namespace PeopleCommon.Model
             if (items.Length == 1) return;
 
             if (items.Length > 0) Line1 = GetValidAddressLine(items[0]);
-            if (items.Length > 1) Line2 = GetValidAddressLine(items[1]);
-            if (items.Length > 2) City = GetValidAddressLine(items[2]);
-            if (items.Length > 3) State = GetValidAddressLine(items[3]);
-            if (items.Length > 4) Country = GetValidAddressLine(items[4]);
+            if (items.Length > 2) Line2 = GetValidAddressLine(items[1]);
+            if (items.Length > 3) City = GetValidAddressLine(items[2]);
+            if (items.Length > 4) State = GetValidAddressLine(items[3]);
+            if (items.Length > 5) Country = GetValidAddressLine(string.Join(",", items, 4, items.Length - 5));
         }
 
         private static string GetValidAddressLine(string text, int maxLength = 100)

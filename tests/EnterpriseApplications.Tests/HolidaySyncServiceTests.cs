@@ -137,6 +137,10 @@ namespace EnterpriseApplications.Tests
             Assert.True(admin.CreateAppointment(new Meeting { Subject = "Team review", Start = start, End = start.AddHours(1) }));
             Assert.True(admin.CreateAppointment(new Meeting { Subject = "Lunch", Start = start.AddHours(3), End = start.AddHours(4) }));
             Assert.True(Ews(Anna).CreateAppointment(new Meeting { Subject = "Elsewhere", Start = start, End = start.AddHours(1) }));
+            Assert.True(Ews(Anna).CreateAppointment(new Meeting { Subject = "Gym", Start = start, End = start.AddHours(1) }));
+            Assert.True(Ews(Anna).UpdateAppointment(new Meeting { SubjectToSearch = "gym", Subject = "Gym", Start = start.AddHours(5), End = start.AddHours(6) }));
+            Assert.True(Ews(Anna).DeleteAppointment(new Meeting { SubjectToSearch = "gym" }));
+            Assert.Equal("Elsewhere", Assert.Single(Ews(Anna).GetAppointments()).Subject);
 
             Assert.True(admin.UpdateAppointment(new Meeting { SubjectToSearch = "REVIEW", Subject = "Team review (moved)", Start = start.AddDays(1), End = start.AddDays(1).AddHours(2) }));
             var moved = admin.GetAppointments().Single(a => a.Subject == "Team review (moved)");

@@ -37,12 +37,14 @@ namespace EnterpriseApplications.Tests
         public void AHolidayWithoutAStartOrEndDateIsNotLoaded(string missing)
         {
             var row = HolidaySyncServiceTests.Holiday("Anna@Example.com ", Day, Day, "1");
+            row["Holiday Last Action Date"] = "2026-01-20";
             if (missing != null) row[missing] = "";
 
             var holiday = new HolidayDetails(JObject.FromObject(row));
 
             Assert.Equal(missing == null, holiday.LoadedOK);
             Assert.Equal("anna@example.com", holiday.WorkEmail);
+            Assert.Equal(missing == null ? new DateTime(2026, 1, 20) : (DateTime?)null, holiday.LastActionDate);
         }
 
         [Theory]

@@ -86,7 +86,7 @@ namespace PrisaVel.Model {
                 else
                     AddedOn = (DateTime)tempDate;
 
-                LastActionDate = TypeConversions.ToDate(JsonUtility.GetText(feedData, "Holiday Start Date"));
+                LastActionDate = TypeConversions.ToDate(JsonUtility.GetText(feedData, "Holiday Last Action Date"));
             }
             catch (Exception) {
                 LoadedOK = false;

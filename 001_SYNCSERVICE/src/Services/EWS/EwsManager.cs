@@ -182,7 +182,7 @@ namespace PrisaVel.BLL
                                                    ItemSchema.DateTimeReceived);
 
                 SearchFilter sf = new SearchFilter.ContainsSubstring(ItemSchema.Subject, appointmentToUpdate.SubjectToSearch);
-                FindItemsResults<Item> findResults = service.FindItems(WellKnownFolderName.Calendar, sf, view);
+                FindItemsResults<Item> findResults = service.FindItems(new FolderId(WellKnownFolderName.Calendar, TargetMailbox), sf, view);
 
                 Appointment AppToBeUpdated = null;
               
@@ -246,7 +246,7 @@ namespace PrisaVel.BLL
                 view.PropertySet = new PropertySet(BasePropertySet.IdOnly,
                                                    ItemSchema.Subject);
                 SearchFilter sf = new SearchFilter.ContainsSubstring(ItemSchema.Subject, appointmentToUpdate.SubjectToSearch);
-                FindItemsResults<Item> frs = service.FindItems(WellKnownFolderName.Calendar, sf, view);
+                FindItemsResults<Item> frs = service.FindItems(new FolderId(WellKnownFolderName.Calendar, TargetMailbox), sf, view);
                 Appointment AppToBeDeleted = null;
 
              
@@ -279,7 +279,7 @@ namespace PrisaVel.BLL
                 ItemView view2 = new ItemView(1);
                 view2.Traversal = ItemTraversal.Shallow;
                 view2.PropertySet = new PropertySet(ItemSchema.Id, ItemSchema.ParentFolderId, ItemSchema.Subject);
-                Item iRes = service.FindItems(WellKnownFolderName.DeletedItems, view2).First();
+                Item iRes = service.FindItems(new FolderId(WellKnownFolderName.DeletedItems, TargetMailbox), view2).First();
 
                 // Retrieve the parent folder of the item, and verify that the item was moved.
                 Folder fold = Folder.Bind(service, iRes.ParentFolderId, new PropertySet(FolderSchema.DisplayName));

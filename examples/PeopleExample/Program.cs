@@ -49,7 +49,7 @@ namespace PeopleExample
 
             foreach (var record in result.Result)
             {
-                var employee = new SelbeTecployee(record);
+                var employee = new Employee(record);
                 var address = new PeopleAddress(employee.ContactDetail.Address.FullAddress);
                 Console.WriteLine(employee);
                 Console.WriteLine($"  {address.Line1} | {address.Line2} | {address.City} | {address.State} | {address.Country} | {address.PostCode}");

@@ -74,16 +74,16 @@ namespace EnterpriseApplications.Tests
         }
 
         [Fact]
-        public async Task EmployeesLoadIntoSelbeTecployees()
+        public async Task EmployeeRecordsLoadFromTheApi()
         {
             var context = new PeopleContext(PeopleApiStandIn.ApiKey);
 
             dynamic all = await PeopleApi.LoadEmployeesAsync(context);
-            var employees = ((System.Collections.Generic.IEnumerable<dynamic>)all.Result).Select(e => new SelbeTecployee(e)).ToList();
+            var employees = ((System.Collections.Generic.IEnumerable<dynamic>)all.Result).Select(e => new Employee(e)).ToList();
             Assert.Equal(new[] { "E1", "E2" }, employees.Select(e => e.EmployeeId));
 
             dynamic one = await PeopleApi.LoadEmployeeDetailsAsync(context, "E1");
-            var anna = new SelbeTecployee(one.Result);
+            var anna = new Employee(one.Result);
             Assert.Equal("Anna Smith", anna.FullName);
             Assert.Equal("anna@example.com", anna.EmailId);
             Assert.Equal("QQ123456C", anna.NISNumber);

@@ -4,7 +4,7 @@ using PeopleCommon.Utilities;
 
 namespace PeopleCommon.Model
 {
-    public class SelbeTecployee
+    public class Employee
     {
         public string EmployeeId { get; set; }
 
@@ -35,10 +35,10 @@ namespace PeopleCommon.Model
         public List<OtherContact> OtherContact { get; } = new List<OtherContact>();
 
 
-        public SelbeTecployee() { }
+        public Employee() { }
 
 
-        public SelbeTecployee(string empId, string nis, string firstName, string lastName)
+        public Employee(string empId, string nis, string firstName, string lastName)
         {
             EmployeeId = empId;
             NISNumber = nis;
@@ -46,7 +46,7 @@ namespace PeopleCommon.Model
             LastName = lastName;
         }
 
-        public SelbeTecployee(dynamic e)
+        public Employee(dynamic e)
         {
             EmployeeId = e.EmployeeId.DisplayValue.ToString();
             Title = e.Title.DisplayValue.ToString();

@@ -361,7 +361,6 @@ namespace PrisaVel
         {
             try
             {
-                var cfg = configuration;
                 var events = provider.FilterOtherEventsByPeriod();
                 Logger.LogSuccessToFile(" *** Filtered and processing " + events.Count.ToString() + " other event records...", logFilePath);
 
@@ -448,8 +447,8 @@ namespace PrisaVel
 
                 Logger.LogToFile("Going to delete exchange-only other events: ", logFilePath);
 
-                var dateStart = DateTime.Now.AddDays(-cfg.DaysInPastToSearch);
-                var dateEnd = DateTime.Now.AddDays(cfg.DaysAheadToSearch);
+                var dateStart = DateTime.Now.AddDays(-configuration.DaysInPastToSearch);
+                var dateEnd = DateTime.Now.AddDays(configuration.DaysAheadToSearch);
 
                 dateStart = new DateTime(dateStart.Year, dateStart.Month, dateStart.Day, 0, 0, 0);
                 dateEnd = new DateTime(dateEnd.Year, dateEnd.Month, dateEnd.Day, 23, 59, 59);

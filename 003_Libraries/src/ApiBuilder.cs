@@ -86,7 +86,7 @@ namespace People.Api
         /// <param name="elementValue">Command value</param>
         public void Add(string elementIdentifier, string elementValue)
         {
-          if (_elements.Keys.Any<string>((Func<string, bool>) (e => string.Equals(e.Trim(), elementIdentifier.Trim(), StringComparison.CurrentCultureIgnoreCase))))
+          if (_elements.Keys.Any(e => string.Equals(e.Trim(), elementIdentifier.Trim(), StringComparison.CurrentCultureIgnoreCase)))
             _elements[_elements.Keys.First(e => string.Equals(e.Trim(), elementIdentifier.Trim(), StringComparison.CurrentCultureIgnoreCase))] = elementValue;
           else
             _elements.Add(elementIdentifier, elementValue);

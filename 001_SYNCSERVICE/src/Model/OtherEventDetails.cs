@@ -38,11 +38,11 @@ namespace PrisaVel.Model
         {
             try
             {
-                EmployeeId = (dynamic)JsonUtility.GetText(entry, "Employee Id");
-                FirstName = (dynamic)JsonUtility.GetText(entry, "First Name");
-                LastName = (dynamic)JsonUtility.GetText(entry, "Last Name");
-                DurationType = (dynamic)JsonUtility.GetText(entry, "Other Events Duration Type");
-                WorkEmail = (dynamic)JsonUtility.GetText(entry, "Work Email");
+                EmployeeId = JsonUtility.GetText(entry, "Employee Id");
+                FirstName = JsonUtility.GetText(entry, "First Name");
+                LastName = JsonUtility.GetText(entry, "Last Name");
+                DurationType = JsonUtility.GetText(entry, "Other Events Duration Type");
+                WorkEmail = JsonUtility.GetText(entry, "Work Email");
 
                 StartTime = TimeSpan.FromMilliseconds(TypeConversions.ToDouble(GetValueFromPath(entry, "Other Events Start Time", "TotalMilliseconds")));
                 EndTime = TimeSpan.FromMilliseconds(TypeConversions.ToDouble(GetValueFromPath(entry, "Other Events End Time", "TotalMilliseconds")));
@@ -92,7 +92,7 @@ namespace PrisaVel.Model
             dynamic value = JsonUtility.GetDynamic(root, path1);
 
             if (value != null && !string.IsNullOrEmpty(value.ToString()))
-                return (string)JsonUtility.GetText(value, path2);
+                return JsonUtility.GetText(value, path2);
             else
                 return "";
         }

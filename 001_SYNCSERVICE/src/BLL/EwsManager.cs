@@ -271,7 +271,6 @@ namespace PrisaVel.BLL
                  
                  
                 
-                #region Version2 
                 // Delete the appointment. 
                 AppToBeDeleted.Delete(DeleteMode.MoveToDeletedItems);
 
@@ -285,7 +284,6 @@ namespace PrisaVel.BLL
                 Folder fold = Folder.Bind(service, iRes.ParentFolderId, new PropertySet(FolderSchema.DisplayName));
                 Console.WriteLine("The appointment \"" + iRes.Subject + "\" is now in the " + fold.DisplayName + " folder." );
                 res = true;
-                #endregion Version 2 
             }
             catch(Exception ex)
             {

@@ -64,7 +64,7 @@ namespace ManageHoliday
 
 		public bool UpdateSetting(string server, string admin, string pswd, 
 		  string serviceUrl, string version, string apiKey, 
-		  string tz, string interval, string sDate, string eDate,
+		  string tz, string interval, string daysInPast, string daysAhead,
 		  string authMethod, string clientId, string tenantId, string clientSecret)
 		{
 			// Updates specific keys in the config settings
@@ -140,20 +140,20 @@ namespace ManageHoliday
 						_configuration.AppSettings.Settings["Interval"].Value = interval;
 				}
 
-				if (!String.IsNullOrEmpty(sDate))
+				if (!String.IsNullOrEmpty(daysInPast))
 				{
 					if (_configuration.AppSettings.Settings["DaysInPast"] == null)
-						_configuration.AppSettings.Settings.Add("DaysInPast", sDate);
+						_configuration.AppSettings.Settings.Add("DaysInPast", daysInPast);
 					else
-						_configuration.AppSettings.Settings["DaysInPast"].Value = sDate;
+						_configuration.AppSettings.Settings["DaysInPast"].Value = daysInPast;
 				}
 
-				if (!String.IsNullOrEmpty(eDate))
+				if (!String.IsNullOrEmpty(daysAhead))
 				{
 					if (_configuration.AppSettings.Settings["DaysAhead"] == null)
-						_configuration.AppSettings.Settings.Add("DaysAhead", eDate);
+						_configuration.AppSettings.Settings.Add("DaysAhead", daysAhead);
 					else
-						_configuration.AppSettings.Settings["DaysAhead"].Value = eDate;
+						_configuration.AppSettings.Settings["DaysAhead"].Value = daysAhead;
 				}
 
 				if (!String.IsNullOrEmpty(authMethod))

@@ -405,9 +405,9 @@ namespace PrisaVel
 
                         if (!ewsManager.SearchAppointment(OtherEventSubject, item.StartDate, item.EndDate))
                         {
-                            if (!string.IsNullOrEmpty(ewsManager.OpertionStatus))
+                            if (!string.IsNullOrEmpty(ewsManager.OperationStatus))
                             {
-                                Logger.LogToFile("Error occured while checking existence of other event: " + ewsManager.OpertionStatus, logFilePath);
+                                Logger.LogToFile("Error occured while checking existence of other event: " + ewsManager.OperationStatus, logFilePath);
                                 continue;
                             }
 
@@ -424,16 +424,16 @@ namespace PrisaVel
                             }
                             else
                             {
-                                Logger.LogToFile("Error: " + ewsManager.OpertionStatus, logFilePath);
+                                Logger.LogToFile("Error: " + ewsManager.OperationStatus, logFilePath);
                             }
                         }
-                        else if (string.IsNullOrEmpty(ewsManager.OpertionStatus))
+                        else if (string.IsNullOrEmpty(ewsManager.OperationStatus))
                         {
                             Logger.LogToFile("Other Event record already exists.", logFilePath);
                         }
                         else
                         {
-                            Logger.LogToFile("Error: " + ewsManager.OpertionStatus, logFilePath);
+                            Logger.LogToFile("Error: " + ewsManager.OperationStatus, logFilePath);
                         }
                     }
                     catch (Exception ex)
@@ -463,7 +463,7 @@ namespace PrisaVel
                     var exchangeOtherEvents = ewsManager.GetAppointmentsForSubject(dateStart, dateEnd, OtherEventSubject);
                     if (exchangeOtherEvents == null)
                     {
-                        Logger.LogToFile("Error: " + ewsManager.OpertionStatus, logFilePath);
+                        Logger.LogToFile("Error: " + ewsManager.OperationStatus, logFilePath);
                     }
                     else
                     {
@@ -488,7 +488,7 @@ namespace PrisaVel
                                     }
                                     else
                                     {
-                                        Logger.LogToFile("Error: " + ewsManager.OpertionStatus, logFilePath);
+                                        Logger.LogToFile("Error: " + ewsManager.OperationStatus, logFilePath);
                                     }
                                 }
                                 else
@@ -554,9 +554,9 @@ namespace PrisaVel
                         if (!ewsManager.SearchAppointment(HolidaySubject, holiday.StartDate, holiday.EndDate))
                         {
                             // Search failed or target not available
-                            if (!string.IsNullOrEmpty(ewsManager.OpertionStatus))
+                            if (!string.IsNullOrEmpty(ewsManager.OperationStatus))
                             {
-                                Logger.LogToFile("Error occured while checking existence of holiday: " + ewsManager.OpertionStatus, logFilePath);
+                                Logger.LogToFile("Error occured while checking existence of holiday: " + ewsManager.OperationStatus, logFilePath);
                                 continue;
                             }
 
@@ -573,19 +573,19 @@ namespace PrisaVel
                             }
                             else
                             {
-                                Logger.LogToFile("Error: " + ewsManager.OpertionStatus, logFilePath);
+                                Logger.LogToFile("Error: " + ewsManager.OperationStatus, logFilePath);
                             }
                         }
                         else
                         {
                             // Already exists
-                            if (string.IsNullOrEmpty(ewsManager.OpertionStatus))
+                            if (string.IsNullOrEmpty(ewsManager.OperationStatus))
                             {
                                 Logger.LogToFile("Holiday record already exists.", logFilePath);
                             }
                             else
                             {
-                                Logger.LogToFile("Error: " + ewsManager.OpertionStatus, logFilePath);
+                                Logger.LogToFile("Error: " + ewsManager.OperationStatus, logFilePath);
                             }
                         }
                     }
@@ -613,7 +613,7 @@ namespace PrisaVel
                     var exchangeOnlyHolidays = ewsManager.GetAppointmentsForSubject(dateStart, dateEnd, HolidaySubject);
                     if (exchangeOnlyHolidays == null)
                     {
-                        Logger.LogToFile("Failed to get Exchange records: " + ewsManager.OpertionStatus, logFilePath);
+                        Logger.LogToFile("Failed to get Exchange records: " + ewsManager.OperationStatus, logFilePath);
                         continue;
                     }
 
@@ -640,7 +640,7 @@ namespace PrisaVel
                                 }
                                 else
                                 {
-                                    Logger.LogToFile("Error: " + ewsManager.OpertionStatus, logFilePath);
+                                    Logger.LogToFile("Error: " + ewsManager.OperationStatus, logFilePath);
                                 }
                             }
                             else

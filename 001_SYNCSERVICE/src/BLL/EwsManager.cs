@@ -23,7 +23,7 @@ namespace PrisaVel.BLL
         private string ClientSecret { get; }
         readonly TimeZoneInfo tzone = null;
         readonly bool impersonate;
-        public string OpertionStatus;
+        public string OperationStatus;
 
         readonly IConfidentialClientApplication Cca;
 
@@ -114,7 +114,7 @@ namespace PrisaVel.BLL
             }
             catch (Exception ex)
             {
-                OpertionStatus = ex.Message;
+                OperationStatus = ex.Message;
             }
 
 
@@ -125,7 +125,7 @@ namespace PrisaVel.BLL
         public bool CreateAppointment(Meeting appointment)
         {
             bool res = false;
-            OpertionStatus = "";
+            OperationStatus = "";
             try
             {
                 var service = GetService();
@@ -156,12 +156,12 @@ namespace PrisaVel.BLL
 
                 // Verify that the appointment was created by using the appointment's item ID.
                 Item item = Item.Bind(service, newApp.Id, new PropertySet(ItemSchema.Subject));
-                OpertionStatus = "Appointment created: " + item.Subject;
+                OperationStatus = "Appointment created: " + item.Subject;
                 res = true;
             }
             catch (Exception e)
             {
-                OpertionStatus += " "+ Helper.FormatExceptionDetails(e);
+                OperationStatus += " "+ Helper.FormatExceptionDetails(e);
             }
 
             return res;
@@ -171,7 +171,7 @@ namespace PrisaVel.BLL
         public bool UpdateAppointment(Meeting appointmentToUpdate)
         {
             bool res = false;
-            OpertionStatus = "";
+            OperationStatus = "";
             try
             {
                 // Call the method to get an existing appointment.
@@ -228,7 +228,7 @@ namespace PrisaVel.BLL
 
             }catch(Exception e)
             {
-                OpertionStatus += " " + Helper.FormatExceptionDetails(e);
+                OperationStatus += " " + Helper.FormatExceptionDetails(e);
             }
 
             return res;
@@ -237,7 +237,7 @@ namespace PrisaVel.BLL
         public bool DeleteAppointment(Meeting appointmentToUpdate)
         {
             bool res = false;
-            OpertionStatus = "";
+            OperationStatus = "";
             try
             {
                 // Call the method to get an existing appointment.
@@ -287,7 +287,7 @@ namespace PrisaVel.BLL
             }
             catch(Exception ex)
             {
-                OpertionStatus += " " + Helper.FormatExceptionDetails(ex);
+                OperationStatus += " " + Helper.FormatExceptionDetails(ex);
             }
 
             return res;
@@ -296,7 +296,7 @@ namespace PrisaVel.BLL
         public bool DeleteAppointment(string appointementId)
         {
             bool res = false;
-            OpertionStatus = "";
+            OperationStatus = "";
             try
             {
                 // Call the method to get an existing appointment.
@@ -310,7 +310,7 @@ namespace PrisaVel.BLL
             }
             catch (Exception ex)
             {
-                OpertionStatus += " " + Helper.FormatExceptionDetails(ex);
+                OperationStatus += " " + Helper.FormatExceptionDetails(ex);
             }
 
             return res;
@@ -319,7 +319,7 @@ namespace PrisaVel.BLL
         public bool SearchAppointment(string subject, DateTime start, DateTime end )
         {
             bool res = false;
-            OpertionStatus = "";
+            OperationStatus = "";
             try
             {
                 ExchangeService service = GetService();
@@ -342,7 +342,7 @@ namespace PrisaVel.BLL
             }
             catch (Exception ex)
             {
-                OpertionStatus += " " + Helper.FormatExceptionDetails(ex);
+                OperationStatus += " " + Helper.FormatExceptionDetails(ex);
             }
 
             return res;
@@ -408,7 +408,7 @@ namespace PrisaVel.BLL
                 }
                 catch (Exception ex2)
                 {
-                    OpertionStatus += " " + Helper.FormatExceptionDetails(ex2);
+                    OperationStatus += " " + Helper.FormatExceptionDetails(ex2);
                     res = null;
                 }
 
@@ -456,7 +456,7 @@ namespace PrisaVel.BLL
             }
             catch (Exception ex)
             {
-                OpertionStatus += " " + Helper.FormatExceptionDetails(ex);
+                OperationStatus += " " + Helper.FormatExceptionDetails(ex);
                 allTargetedAppointments = null;
             }
 
